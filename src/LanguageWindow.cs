@@ -1,4 +1,4 @@
-using Joystick;
+using static Joystick;
 
 using UnityEngine;
 using UnityEngine.UI;
@@ -49,9 +49,9 @@ public class LanguageWindow:UIWindow
         applyAppear();
 
         OnHide += handleHide;
-        if (Joystick.Joystick.Impl.Enabled)
+        if (Joystick.Impl.Enabled)
         {
-            Joystick.Joystick.Impl.EventFunc += handleJoystick;
+            Joystick.Impl.EventFunc += handleJoystick;
         }
     }
 
@@ -72,7 +72,7 @@ public class LanguageWindow:UIWindow
         // and gap 25 the row is 475 wide, giving -237.5 + 50 = -187.5.
         float button_x = (-(b_size.x * all_languages.Length + (all_languages.Length - 1) * s) / 2.0f) + (b_size.x / 2.0f);
 
-        if (Joystick.Joystick.Impl.Enabled)
+        if (Joystick.Impl.Enabled)
         {
             // Filled by language index, so a language without a flag sprite leaves a null entry
             // here.
@@ -100,7 +100,7 @@ public class LanguageWindow:UIWindow
 
             button.GetComponent<Button>().onClick.AddListener(handleLanguageButtonClick);
 
-            if (Joystick.Joystick.Impl.Enabled)
+            if (Joystick.Impl.Enabled)
             {
                 LanguageButtons[i] = button;
                 if (lang_name.ToLower().Trim() == GameScript.Localization.CurrentLanguage)
@@ -117,7 +117,7 @@ public class LanguageWindow:UIWindow
             SelectedIndex = 0;
         }
 
-        if (Joystick.Joystick.Impl.Enabled)
+        if (Joystick.Impl.Enabled)
         {
             GameObject selection_res = Resources.Load("prefabs/ui/langsel_pref", typeof(GameObject)) as GameObject;
             Selection = GameObject.Instantiate(selection_res).GetComponent<Image>();
@@ -193,9 +193,9 @@ public class LanguageWindow:UIWindow
     /// </summary>
     private void handleHide(bool success)
     {
-        if (Joystick.Joystick.Impl.Enabled)
+        if (Joystick.Impl.Enabled)
         {
-            Joystick.Joystick.Impl.EventFunc -= handleJoystick;
+            Joystick.Impl.EventFunc -= handleJoystick;
         }
         OnHide -= handleHide;
     }

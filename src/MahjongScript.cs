@@ -1322,7 +1322,7 @@ public class MahjongScript : MonoBehaviour
             MahjongUI.showMahjongComplete(result, GameScript.ProfileMgr.getBestResult(levelIndex, GameScript.Level.CurrentLayoutIndex));
 
             // Play waits until the completion panel is dismissed.
-            while (MahjongUI.State != MahjongUI.MahjongCompleteState.Hidden)
+            while (MahjongUI.State != MahjongUI.WindowState.None)
             {
                 yield return null;
             }
@@ -1486,7 +1486,7 @@ public class MahjongScript : MonoBehaviour
 
             MahjongUI.showMahjongComplete(result, bestResult);
 
-            while (MahjongUI.State != MahjongUI.MahjongCompleteState.Hidden)
+            while (MahjongUI.State != MahjongUI.WindowState.None)
             {
                 yield return null;
             }
@@ -2328,7 +2328,7 @@ public class MahjongScript : MonoBehaviour
 
             MahjongUI.showLevelComplete();
 
-            while (MahjongUI.State != MahjongUI.MahjongCompleteState.Hidden)
+            while (MahjongUI.State != MahjongUI.WindowState.None)
             {
                 yield return null;
             }
@@ -2517,7 +2517,7 @@ public class MahjongScript : MonoBehaviour
     void handleJoystick(Joystick.ButtonState button, Vector2 analogStickL, Vector2 analogStickR)
     {
         // Gamepad input is ignored while a completion panel is visible.
-        if (MahjongUI.State != MahjongUI.MahjongCompleteState.Hidden)
+        if (MahjongUI.State != MahjongUI.WindowState.None)
         {
             return;
         }

@@ -2,11 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using UnityEngine.SceneManagement;
-using Joystick = proc.Joystick;
-using ButtonType = proc.Joystick.ButtonType;
-using ButtonPressState = proc.Joystick.ButtonPressState;
-using ButtonState = proc.Joystick.ButtonState;
-using EventCallback = proc.Joystick.EventCallback;
+using ButtonType = Joystick.ButtonType;
+using ButtonPressState = Joystick.ButtonPressState;
+using ButtonState = Joystick.ButtonState;
+using EventCallback = Joystick.EventCallback;
 using AppearLerp = proc.AppearLerp;
 
 public class MahjongUI : MonoBehaviour
@@ -261,8 +260,8 @@ public class MahjongUI : MonoBehaviour
             mCurrentWindow.hide(false);
         }
         OptionsWindow.DialogMode mode = (PlatformHelper.DeviceType == DeviceType.Desktop)
-            ? OptionsWindow.DialogMode.List
-            : OptionsWindow.DialogMode.TabUp;
+            ? OptionsWindow.DialogMode.CommonOptions
+            : OptionsWindow.DialogMode.SoundOptions;
         // Desktop shows the options as a list, other devices as tabs.
         OptionsWindow window = new OptionsWindow(true, MahjongScript.GameScript.State == GameScript.GameState.Mahjong,
             mode);

@@ -409,7 +409,7 @@ public class MainMenuUI : MonoBehaviour
           mCurrentWindow.hide();
 
       OptionsWindow.DialogMode mode = (PlatformHelper.DeviceType == DeviceType.Desktop ?
-              OptionsWindow.DialogMode.Desktop : OptionsWindow.DialogMode.Console);
+              OptionsWindow.DialogMode.CommonOptions : OptionsWindow.DialogMode.SoundOptions);
       OptionsWindow window = new OptionsWindow(false, false, mode);
       window.show();
       window.OnHide += new UIWindow.FuncOnHide(onHide);

@@ -46,6 +46,9 @@ namespace UnityEngine
             foreach (var inv in sInvokes.ToArray())
                 if (Time.time + Eps >= inv.at) { sInvokes.Remove(inv); if (!inv.b.mDestroyed) send(inv.b, inv.name); }
             runCoroutines(false);
+            // Scripts made during Update or coroutines start before the frame ends, as in Unity.
+            foreach (MonoBehaviour b in sBehaviours.ToArray())
+                if (live(b) && !b.mStarted) { b.mStarted = true; send(b, "Start"); }
             foreach (MonoBehaviour b in list)
                 if (live(b) && b.mStarted) send(b, "LateUpdate");
             runCoroutines(true);

@@ -245,6 +245,7 @@ public class MapUI : MonoBehaviour {
 		if (!GameScript.ProfileMgr.getBool("mapshown")) {
 			StartCoroutine(showInstructionsCoroutine());
 			GameScript.ProfileMgr.set("mapshown", true);
+			GameScript.ProfileMgr.save();
 			// Passed on so region unlock animations wait until the instructions window is closed.
 			mapInstrShown = true;
 		} else {

@@ -105,6 +105,7 @@ public class GameScript : MonoBehaviour
 			// when it differs.
 			if (ProfileMgr.LocLanguage != string.Empty && ProfileMgr.LocLanguage != Localization.CurrentLanguage)
 				Localization.selectLanguage(ProfileMgr.LocLanguage);
+			updateSoundVolume();
 			DialogMgr.load();
 
             GameObject.DontDestroyOnLoad(gameObject);

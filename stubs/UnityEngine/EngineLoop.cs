@@ -29,8 +29,8 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> sMethods = new Dictionary<(Type, string), MethodInfo>();
         internal static string sPendingScene;
 
-        // Runs one frame: Start, Update, Invokes, coroutines, LateUpdate, end-of-frame coroutines,
-        // destroys, then a pending scene load.
+        // Runs one frame: Start, Update, Invokes, coroutines, Start of new scripts, LateUpdate,
+        // end-of-frame coroutines, destroys, then a pending scene load.
         public static void Step(float dt)
         {
             Time.deltaTime = dt;

@@ -80,7 +80,7 @@ namespace UnityEngine
     public static class Physics2D
     {
         // Colliders at a world point: each active object with an enabled Collider2D, or a placeholder with a
-        // sprite, is a box of its sprite's size times its scale around its position.
+        // shown sprite, is a box of its sprite's size times its scale around its position.
         public static Collider2D[] OverlapPointAll(Vector2 point)
         {
             var hits = new List<GameObject>();
@@ -94,7 +94,7 @@ namespace UnityEngine
                     if (c is SpriteRenderer) sr = (SpriteRenderer)c;
                 }
                 bool hasSprite = sr != null && sr.sprite != null;
-                if (col == null && !(go.mPlaceholder && hasSprite)) continue;
+                if (col == null && !(go.mPlaceholder && hasSprite && sr.enabled)) continue;
                 Vector3 size = hasSprite ? sr.sprite.bounds.size : new Vector3(1f, 1f, 0f);
                 Vector3 s = go.transform.lossyScale, p = go.transform.position;
                 if (System.Math.Abs(point.x - p.x) <= System.Math.Abs(size.x * s.x) / 2f && System.Math.Abs(point.y - p.y) <= System.Math.Abs(size.y * s.y) / 2f)

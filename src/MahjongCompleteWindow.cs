@@ -127,9 +127,6 @@ public class MahjongCompleteWindow : UIWindow {
         CurrentPanel = null;
     }
 
-    // Closing from outside (gamepad X) also cleans up, and waits for the stars like the Next button.
-    public override void hide(bool successfully = false) { if (ShowStarsCoroutine == null && CurrentPanel != null) internalHide(successfully); }
-
     private void handleReplayClick()
     {
         if (ShowStarsCoroutine == null)

@@ -28,7 +28,7 @@ public class UIWindow
     /// Tells the listeners, fades the panel out and destroys it. A window already hidden is left
     /// alone, so a second call does nothing.
     /// </summary>
-    public virtual void hide(bool successfully = false)
+    public void hide(bool successfully = false)
     {
         if (mCurrentPanel == null) { return; }
         if (OnHide != null) { OnHide(successfully); }

@@ -17,12 +17,10 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		// A clip that does not loop ends after its length.
 		public bool isPlaying => mPlaying && clip != null && (loop || Time.time - mStart < clip.length);
 		public void Play() { mPlaying = true; mStart = Time.time; }
 		public void Stop() { mPlaying = false; }
-		public void Pause() { mPlaying = false; }
 		public void PlayOneShot(AudioClip clip) { }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}

@@ -56,15 +56,5 @@ namespace UnityEngine.EventSystems
 		}
 
 		public List<Entry> triggers { get; set; } = new List<Entry>();
-
-		public virtual void OnPointerEnter(PointerEventData eventData) { execute(EventTriggerType.PointerEnter, eventData); }
-		public virtual void OnPointerExit(PointerEventData eventData) { execute(EventTriggerType.PointerExit, eventData); }
-		public virtual void OnPointerClick(PointerEventData eventData) { execute(EventTriggerType.PointerClick, eventData); }
-
-		void execute(EventTriggerType type, BaseEventData data)
-		{
-			foreach (var e in triggers.ToArray())
-				if (e.eventID == type) e.callback.Invoke(data);
-		}
 	}
 }

@@ -10,7 +10,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		protected readonly List<Delegate> mCalls = new List<Delegate>();
-		public void RemoveAllListeners() { mCalls.Clear(); }
 		// Listeners run in the order added; a copy is walked so listeners may change the list.
 		protected Delegate[] Calls => mCalls.ToArray();
 	}

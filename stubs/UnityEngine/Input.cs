@@ -15,7 +15,6 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> sKeys = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; set; }
-        public static int touchCount { get; set; }
 
         // Stand-in setters: the pointer and keys as a user would move them.
         public static void SetMouseButton(int button, bool down) { sCur[button] = down; }
@@ -42,7 +41,6 @@ namespace UnityEngine
             for (int i = 0; i < sCur.Length; i++) sCur[i] = sPrev[i] = sDown[i] = sUp[i] = false;
             sKeys.Clear();
             mousePosition = new Vector3(0f, 0f, 0f);
-            touchCount = 0;
         }
     }
 

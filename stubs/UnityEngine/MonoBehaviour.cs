@@ -11,7 +11,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) { return EngineLoop.startCoroutine(this, routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.mDone = true; }
         public void StopCoroutine(IEnumerator routine) { EngineLoop.stopCoroutines(this, routine); }
-        public void StopAllCoroutines() { EngineLoop.stopCoroutines(this, null); }
         public void Invoke(string methodName, float time) { EngineLoop.invoke(this, methodName, time); }
     }
 

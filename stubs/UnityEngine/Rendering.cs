@@ -10,8 +10,6 @@ namespace UnityEngine
 		public Material(Material source) { mFloats = new Dictionary<string, float>(source.mFloats); color = source.color; }
 		public Color color { get; set; } = Color.white;
 		public void SetFloat(string name, float value) { mFloats[name] = value; }
-		public float GetFloat(string name) => mFloats.TryGetValue(name, out float v) ? v : 0f;
-		public bool HasProperty(string name) => mFloats.ContainsKey(name);
 	}
 
 	public class Renderer : Component
@@ -25,7 +23,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -58,13 +55,9 @@ namespace UnityEngine
 		readonly Dictionary<string, bool> mBools = new Dictionary<string, bool>();
 		readonly HashSet<string> mTriggers = new HashSet<string>();
 		public float speed { get; set; } = 1f;
-		public string LastPlayed { get; private set; }
 		public void SetBool(string name, bool value) { mBools[name] = value; }
-		public bool GetBool(string name) => mBools.TryGetValue(name, out bool v) && v;
 		public void SetTrigger(string name) { mTriggers.Add(name); }
-		public void ResetTrigger(string name) { mTriggers.Remove(name); }
-		public bool IsTriggerSet(string name) => mTriggers.Contains(name);
-		public void Play(string stateName) { LastPlayed = stateName; }
+		public void Play(string stateName) { }
 	}
 
 	public class Canvas : Behaviour

@@ -40,7 +40,6 @@ namespace UnityEngine
             }
         }
         public Quaternion rotation { get { return mRotation; } set { mRotation = value; } }
-        public Vector3 eulerAngles { get { return mEuler; } }
         public void Rotate(float xAngle, float yAngle, float zAngle)
         {
             mEuler = new Vector3(mEuler.x + xAngle, mEuler.y + yAngle, mEuler.z + zAngle);

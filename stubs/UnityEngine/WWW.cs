@@ -14,7 +14,6 @@ namespace UnityEngine
 
 		public string url { get; }
 		public string error { get; private set; }
-		public bool isDone => mTask.IsCompleted;
 		public override bool keepWaiting => !mTask.IsCompleted;
 		public byte[] bytes => mBytes;
 		public string text => System.Text.Encoding.UTF8.GetString(mBytes);

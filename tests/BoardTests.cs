@@ -233,10 +233,7 @@ public class BoardTests
 	private static string board(string level, int layout, GameScript.GameState state = GameScript.GameState.Mahjong)
 	{
 		string dir = Play.start();
-		Play.toScene("mainmenu");
-		Play.frames(10);
-		Play.find("Canvas/dialog_namerequest_pref(Clone)/InputField").GetComponent<InputField>().SubmitText("Tester");
-		Play.press("Canvas/dialog_namerequest_pref(Clone)/ok_button");
+		Play.nameFirstProfile("Tester");
 		GameScript game = Play.Game;
 		game.Level.loadFromFile(level);
 		game.Level.CurrentLayoutIndex = layout;

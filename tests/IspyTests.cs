@@ -17,11 +17,7 @@ public class IspyTests
 	private static string toRound(string level)
 	{
 		string dir = Play.start();
-		Play.toScene("mainmenu");
-		UIWindow window = closeWindow(GameObject.Find("camera").GetComponent<MainMenuUI>(), null);
-		window.CurrentPanel.transform.Find("InputField").GetComponent<InputField>().SubmitText("Tester");
-		window.CurrentPanel.transform.Find("ok_button/button").GetComponent<Button>().Press();
-		Play.frames(10);
+		Play.nameFirstProfile("Tester");
 
 		GameScript game = Play.Game;
 		game.Level.loadFromFile(level);

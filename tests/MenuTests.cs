@@ -15,17 +15,6 @@ public class MenuTests
 		Play.frames(20);
 	}
 
-	// First start: the splash, then the menu asks for a name; "Anna" is typed and confirmed.
-	static MainMenuUI toNamedMenu()
-	{
-		Play.toScene("mainmenu", 20);
-		MainMenuUI menu = GameObject.Find("camera").GetComponent<MainMenuUI>();
-		Play.until(() => menu.State == MainMenuUI.WindowState.NameRequest, 1);
-		window(menu).CurrentPanel.transform.Find("InputField").GetComponent<InputField>().SubmitText("Anna");
-		press(window(menu), "ok_button");
-		return menu;
-	}
-
 	// Taps once a second until the condition holds, as a player moving dialogs and newspapers on.
 	static void clickUntil(System.Func<bool> condition, float seconds)
 	{
@@ -42,7 +31,7 @@ public class MenuTests
 	static void newGame()
 	{
 		Play.start();
-		MainMenuUI menu = toNamedMenu();
+		MainMenuUI menu = Play.nameFirstProfile("Anna");
 		Assert.Equal("New game", Play.find("Canvas/buttons/newgame_button/button/text").GetComponent<Text>().text);
 		Play.press("Canvas/buttons/newgame_button");
 		Assert.IsType<RichDifficultyWindow>(window(menu));
@@ -77,7 +66,7 @@ public class MenuTests
 	public void QuitAsksFirstNoKeepsTheGameAndYesEndsIt()
 	{
 		Play.start();
-		MainMenuUI menu = toNamedMenu();
+		MainMenuUI menu = Play.nameFirstProfile("Anna");
 		Play.press("Canvas/quitbk/quit_button");
 		UIWindow alert = window(menu);
 		Assert.IsType<AlertQuitWindow>(alert);

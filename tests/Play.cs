@@ -75,6 +75,19 @@ static class Play
 		frames(2);
 	}
 
+	// First start: the main menu asks for a name; the name is typed and confirmed. Returns the menu.
+	public static MainMenuUI nameFirstProfile(string name)
+	{
+		toScene("mainmenu");
+		MainMenuUI menu = GameObject.Find("camera").GetComponent<MainMenuUI>();
+		until(() => menu.State == MainMenuUI.WindowState.NameRequest, 2, "the name request");
+		GameObject panel = field<UIWindow>(menu, "mCurrentWindow").CurrentPanel;
+		panel.transform.Find("InputField").GetComponent<InputField>().SubmitText(name);
+		panel.transform.Find("ok_button/button").GetComponent<Button>().Press();
+		frames(20);
+		return menu;
+	}
+
 	public static T field<T>(object obj, string name)
 	{
 		for (Type type = obj.GetType(); type != null; type = type.BaseType)

@@ -126,13 +126,7 @@ public class PromoTests
 			server.Files["/tower.png"] = png(3, 2);
 			server.feed("1", ("desktop/en", "Tower", "tower.png"));
 			Play.start();
-			Play.toScene("mainmenu");
-			MainMenuUI menu = GameObject.Find("camera").GetComponent<MainMenuUI>();
-			// A first start asks for a name.
-			Play.until(() => Play.field<UIWindow>(menu, "mCurrentWindow") is NameRequestWindow, 2);
-			GameObject panel = Play.field<UIWindow>(menu, "mCurrentWindow").CurrentPanel;
-			panel.transform.Find("InputField").GetComponent<InputField>().SubmitText("Ann");
-			panel.transform.Find("ok_button/button").GetComponent<Button>().Press();
+			MainMenuUI menu = Play.nameFirstProfile("Ann");
 			Play.until(() => Play.field<UIWindow>(menu, "mCurrentWindow") == null, 2);
 			Assert.Equal("Ann", Play.Game.ProfileMgr.CurrentProfileName);
 

@@ -13,14 +13,7 @@ public class SettingsTests
 	{
 		Play.start(dir);
 		Play.toScene("mainmenu", 20);
-		MainMenuUI menu = GameObject.Find("camera").GetComponent<MainMenuUI>();
-		if (dir == null)
-		{
-			Play.until(() => menu.State == MainMenuUI.WindowState.NameRequest, 2);
-			UIWindow win = Play.field<UIWindow>(menu, "mCurrentWindow");
-			win.CurrentPanel.transform.Find("InputField").GetComponent<InputField>().SubmitText("Anna");
-			Play.press("Canvas/" + win.CurrentPanel.name + "/ok_button");
-		}
+		MainMenuUI menu = dir == null ? Play.nameFirstProfile("Anna") : GameObject.Find("camera").GetComponent<MainMenuUI>();
 		Play.frames(30);
 		return menu;
 	}

@@ -5,27 +5,8 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
-
-        // The active camera tagged MainCamera, else the first active camera.
-        public static Camera main
-        {
-            get
-            {
-                Camera first = null;
-                foreach (GameObject go in EngineLoop.sceneObjects(true))
-                    foreach (Component c in go.mComponents)
-                    {
-                        var cam = c as Camera;
-                        if (cam == null || !cam.enabled) continue;
-                        if (go.tag == "MainCamera") return cam;
-                        if (first == null) first = cam;
-                    }
-                return first;
-            }
-        }
 
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {

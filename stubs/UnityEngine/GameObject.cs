@@ -9,8 +9,6 @@ namespace UnityEngine
         internal readonly List<Component> mComponents = new List<Component>();
         internal bool mActive = true, mPlaceholder, mInScene, mDontDestroy;
 
-        public string tag { get; set; } = "Untagged";
-
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false, true) { }
 

@@ -55,7 +55,6 @@ namespace UnityEngine
         {
             var go = new GameObject(src.name, src.mPlaceholder, true);
             go.mActive = src.mActive;
-            go.tag = src.tag;
             Transform st = src.transform, t = go.transform;
             if (st.GetType() != t.GetType())
             {
@@ -121,7 +120,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return mGameObject; } }
         public Transform transform { get { return mGameObject.transform; } }
         public override string name { get { return mGameObject.name; } set { mGameObject.name = value; } }
-        public string tag { get { return mGameObject.tag; } set { mGameObject.tag = value; } }
         public T GetComponent<T>() { return mGameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return mGameObject.GetComponent(type); }
     }

@@ -160,6 +160,9 @@ public class GameScript : MonoBehaviour
 		else
 			State = GameState.DialogBefore;
 		
+		// A new level's boards start with the aid flags clear, as each new board does.
+		ProfileMgr.set("shuffleused", false);
+		ProfileMgr.set("hintused", false);
 		ProfileMgr.save();
 		return false;
     }
@@ -171,6 +174,9 @@ public class GameScript : MonoBehaviour
 			State = GameState.Mahjong;
 		else
 			State = GameState.DialogBefore;
+		ProfileMgr.set("shuffleused", false);
+		ProfileMgr.set("hintused", false);
+		ProfileMgr.save();
     }
 
 	/// <summary>

@@ -1689,6 +1689,7 @@ public class MahjongScript : MonoBehaviour
             MahjongUI.showMahjongInstructions();
 
             GameScript.ProfileMgr.set("mahjongstarted", true);
+            GameScript.ProfileMgr.save();
         }
 
         updateStickMap();

@@ -164,8 +164,10 @@ public class IspyTests
 		Assert.IsType<AlertSkipWindow>(closeWindow(UI, "yes_button"));
 		Play.until(() => Play.Game.Level.LevelName == "04", 10, "level 04");
 		Assert.Equal(GameScript.GameState.Mahjong, Play.Game.State);
-		// A hinted round does not earn "independent".
+		// A hinted round does not earn "independent", and the next level starts with no aids used.
 		Assert.DoesNotContain("independent", gameFile(dir));
+		Assert.Contains("<param name=\"shuffleused\" value=\"0\" />", File.ReadAllText(Path.Combine(dir, "data")));
+		Assert.Contains("<param name=\"hintused\" value=\"0\" />", File.ReadAllText(Path.Combine(dir, "data")));
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 

@@ -103,6 +103,8 @@ public class MenuTests
 		Play.frames(20);
 		Assert.Equal((MahjongUI.WindowState.None, null), (ui.State, window(ui)));
 		Assert.False(Play.field<ProgressButtonScript>(ui, "HintButton").Paused);
+		// Shown once: the flag is saved at once, so a quit here does not bring them back.
+		Assert.Contains("<param name=\"mahjongstarted\" value=\"1\" />", System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "data")));
 
 		// Menu, then its main menu button leads to the map, whose instructions open on the first visit.
 		Play.press("Canvas/menu_button");

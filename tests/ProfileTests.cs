@@ -44,8 +44,11 @@ public class ProfileTests
 		Assert.Empty(Directory.GetFiles(dir));
 		Assert.Equal(("01", 0, GameScript.GameState.DialogBefore), (game.Level.LevelName, game.Level.CurrentLayoutIndex, game.State));
 		enterName(window(menu), "Anna");
-		// Play on: level 03, its second board with one tile gone, an achievement reached.
+		// Play on: level 03 (as the map picks it, with the aids of the last board cleared), its second
+		// board with one tile gone, an achievement reached.
+		game.ProfileMgr.set("hintused", true);
 		game.selectLevel(2);
+		Assert.Contains("<param name=\"hintused\" value=\"0\" />", file(dir, "data"));
 		game.nextStep();
 		game.nextStep();
 		game.Level.CurrentLayout.removeTile(game.Level.CurrentLayout.Tiles[0]);

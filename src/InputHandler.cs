@@ -1,9 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Pointer state machine fed by the mouse (left button). A press enters Navigate, a release goes
-/// back to None; callers may switch a press to Scroll. The callback runs every frame with the new
-/// and the previous state, so a state change is a touch down or up.
+/// Pointer state machine fed by the mouse (left button), which the first touch also drives. A press
+/// enters Navigate, a release goes back to None; callers may switch a press to Scroll. The callback
+/// runs every frame with the new and the previous state, so a state change is a touch down or up.
+/// With two touches the pointer is the centre between them, and their spread is the pinch zoom.
 /// </summary>
 public class InputHandler
 {
@@ -18,6 +19,10 @@ public class InputHandler
     private Vector2 mPositionLast;
     private Vector2 mBeginNavigatePosition;
     private bool mFirstUpdate = true;
+    private int mTouchCount;
+    private float mPinchDistance;
+    private float mRelativeZoom;
+    private bool mSkipScrolling;
     private Camera mCamera;
 
     public InputHandler()
@@ -28,6 +33,19 @@ public class InputHandler
     public void update(ProcessState callback)
     {
         mPosition = Input.mousePosition;
+        // A finger landing or lifting moves the pointer at once: that frame is no pan and no zoom.
+        mSkipScrolling = Input.touchCount != mTouchCount;
+        mTouchCount = Input.touchCount;
+        mRelativeZoom = 0f;
+        if (mTouchCount >= 2)
+        {
+            Vector2 first = Input.GetTouch(0).position;
+            Vector2 second = Input.GetTouch(1).position;
+            mPosition = (first + second) / 2;
+            float distance = (first - second).magnitude / new Vector2(Screen.width, Screen.height).magnitude;
+            if (!mSkipScrolling) mRelativeZoom = distance - mPinchDistance;
+            mPinchDistance = distance;
+        }
         if (mFirstUpdate) { mPositionLast = mPosition; mFirstUpdate = false; }
 
         InputState lastState = mState;
@@ -60,8 +78,9 @@ public class InputHandler
     public Vector2 BeginNavigatePosition { get { return mBeginNavigatePosition; } }
     // The world point under the pointer, for Physics2D hits.
     public Vector2 WorldPosition { get { return mCamera.ScreenToWorldPoint(mPosition); } }
-    // Pinch zoom change this frame; a mouse has none.
-    public float RelativeZoom { get { return 0f; } }
-    // Set when this frame's pan delta must be ignored; a single pointer never needs it.
-    public bool SkipScrolling { get { return false; } }
+    // Pinch zoom change this frame, as a share of the screen's diagonal; positive when the fingers
+    // move apart. A mouse has none.
+    public float RelativeZoom { get { return mRelativeZoom; } }
+    // Set on the frame the number of touches changes, when this frame's pan delta must be ignored.
+    public bool SkipScrolling { get { return mSkipScrolling; } }
 }

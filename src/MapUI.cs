@@ -447,7 +447,7 @@ public class MapUI : MonoBehaviour {
 			Vector2 delta;
 			switch (state) {
 			case InputHandler.InputState.Scroll:
-				if (ScrollEnabled) {
+				if (ScrollEnabled && !InputHandler.SkipScrolling) {
 					delta = currWorldPosition - lastWorldPosition;
 					// The camera moves opposite to the drag so the map follows the finger.
 					CameraCtrl.translate(-delta.x, -delta.y);

@@ -215,6 +215,53 @@ public class BoardTests
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
+	[Fact]
+	public void OnAHandheldSpreadingTwoFingersZoomsTheBoardInAndClosingThemZoomsOut()
+	{
+		SystemInfo.deviceType = DeviceType.Handheld;
+		try
+		{
+			board("13", 0);
+			Camera camera = GameObject.Find("camera").GetComponent<Camera>();
+			Vector3 start = camera.transform.position;
+			// One finger drags: the board pans.
+			foreach (float x in new[] { 900f, 960f, 1000f })
+			{
+				Input.SetTouches(new Vector2(x, x - 400));
+				Play.frames(2);
+			}
+			(float, Vector3) view = (camera.orthographicSize, camera.transform.position);
+			Assert.NotEqual(start, view.Item2);
+			// A second finger lands: the pointer jumps to the centre of the two, and nothing moves.
+			Input.SetTouches(new Vector2(1000, 600), new Vector2(1100, 700));
+			Play.frames(2);
+			Assert.Equal(view, (camera.orthographicSize, camera.transform.position));
+			for (int i = 1; i <= 5; i++)
+			{
+				Input.SetTouches(new Vector2(1000 - 40 * i, 600 - 40 * i), new Vector2(1100 + 40 * i, 700 + 40 * i));
+				Play.frames();
+			}
+			Play.frames();
+			float zoomedIn = camera.orthographicSize;
+			Assert.True(zoomedIn < view.Item1 * 0.75f, "zoomed in to " + zoomedIn);
+			Assert.Equal(view.Item2, camera.transform.position);
+			for (int i = 4; i >= 0; i--)
+			{
+				Input.SetTouches(new Vector2(1000 - 40 * i, 600 - 40 * i), new Vector2(1100 + 40 * i, 700 + 40 * i));
+				Play.frames();
+			}
+			Play.frames();
+			Assert.Equal(view.Item1, camera.orthographicSize, 3);
+			Input.SetTouches();
+			Play.frames(2);
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+		finally
+		{
+			SystemInfo.deviceType = DeviceType.Desktop;
+		}
+	}
+
 	// Removes a free pair by clicking both tiles; returns the first.
 	private static Tile removePair()
 	{

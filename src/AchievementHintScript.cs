@@ -116,7 +116,7 @@ public class AchievementHintScript : MonoBehaviour
 			changed = true;
 		}
 		
-		float x1 = Panel.rectTransform.rect.width * this.transform.localToWorldMatrix.lossyScale.y;
+		float x1 = Panel.rectTransform.rect.width * this.transform.localToWorldMatrix.lossyScale.x;
 		// Horizontal clamping assumes the frame is centred on the pivot, so half the width is kept
 		// on each side.
 		if (v.x + x1 / 2 > Screen.width)

@@ -24,8 +24,8 @@ public class CustomGuiScaler : MonoBehaviour
 		
         float scale = 1;
         // Fits the reference resolution inside the screen. Example: reference 1024x768 on a
-        // 1920x1080 screen gives ratio 1.78 > 1.33, so scale = 1024/1920 and scaleFactor is 1.875.
-        if (realRatio < virtualRatio)
+        // 1920x1080 screen gives ratio 1.78 > 1.33, so scale = 768/1080 and scaleFactor is 1.406.
+        if (realRatio > virtualRatio)
 		{
             scale = VirtualResolution.y / realResolution.y;
 		}

@@ -250,8 +250,7 @@ public class GameScript : MonoBehaviour
         Debug.Log("SAVING GAME...");
 
 		MemoryStream tempStream = new MemoryStream();
-        // ASCII encoding means non-ASCII characters in saved text are not written as they were.
-        XmlTextWriter xmlWriter = new XmlTextWriter(tempStream, System.Text.Encoding.ASCII);
+        XmlTextWriter xmlWriter = new XmlTextWriter(tempStream, System.Text.Encoding.UTF8);
         xmlWriter.Formatting = Formatting.Indented;
         xmlWriter.WriteStartDocument();
         xmlWriter.WriteStartElement("game");

@@ -103,15 +103,15 @@ public class LanguageWindow:UIWindow
             if (Joystick.Impl.Enabled)
             {
                 LanguageButtons[i] = button;
-                if (lang_name.ToLower().Trim() == GameScript.Localization.CurrentLanguage)
+                // The first flag is selected until the current language's flag is found.
+                if (SelectedIndex == -1 || lang_name.ToLower().Trim() == GameScript.Localization.CurrentLanguage)
                 {
                     SelectedIndex = i;
                 }
             }
         }
 
-        // With no match to the current language the first slot is used, which assumes index 0 has
-        // a button.
+        // Without a joystick, or with no flag at all, the first slot is used.
         if (SelectedIndex == -1)
         {
             SelectedIndex = 0;
@@ -161,7 +161,7 @@ public class LanguageWindow:UIWindow
         }
         for (int i = 0; i < LanguageButtons.Length; i++)
         {
-            if (LanguageButtons[i].name == node.Name)
+            if (LanguageButtons[i] != null && LanguageButtons[i].name == node.Name)
             {
                 SelectedIndex = i;
                 updateSelectionPosition();

@@ -254,7 +254,7 @@ public class Layout
             }
 
             // Stuck: no pair was removed this round, so every unassigned tile gets one face and
-            // success depends on whether a free matching pair now exists.
+            // success depends on whether the scratch layout now has a free matching pair.
             if (layerCount == i)
             {
                 int faceId = randomFaceIds[Random.Range(0, 20)];
@@ -265,7 +265,7 @@ public class Layout
                         item.Value.FaceId = faceId;
                     }
                 }
-                bool res = getRandomPair(out var _, out var _);
+                bool res = tmplayout.getRandomPair(out var _, out var _);
                 return res;
             }
         }
@@ -366,7 +366,8 @@ public class Layout
 
     /// <summary>
     /// Tiles above the removed layer are renumbered first so their Layer indexes stay valid after
-    /// Layers.RemoveAt.
+    /// Layers.RemoveAt. The layer's own tiles are dropped with it, not one by one through
+    /// removeTile, which would remove the emptied layer itself.
     /// </summary>
     public void removeLayer(int layer)
     {
@@ -386,7 +387,8 @@ public class Layout
 
         foreach (var tile in tilesToDelete)
         {
-            removeTile(tile);
+            mTileMap.Remove(tile.TileId);
+            Tiles.Remove(tile);
         }
 
         Layers.RemoveAt(layer);

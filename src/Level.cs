@@ -44,13 +44,16 @@ public class Level
     /// </summary>
     public void removeCurrentLayout()
     {
-        Layouts.RemoveAt(CurrentLayoutIndex);
+        if (CurrentLayout != null)
+        {
+            Layouts.RemoveAt(CurrentLayoutIndex);
+        }
         if (Layouts.Count == 0)
         {
             Layouts.Add(new Layout());
         }
 
-        if (CurrentLayoutIndex >= Layouts.Count)
+        if (CurrentLayoutIndex >= Layouts.Count || CurrentLayoutIndex < 0)
         {
             CurrentLayoutIndex = Layouts.Count - 1;
         }
@@ -141,8 +144,7 @@ public class Level
     public void saveToFile(string filename)
     {
         MemoryStream memoryStream = new MemoryStream();
-        // ASCII encoding, so non-ASCII text in dialog or names is not kept as written.
-        XmlTextWriter textWriter = new XmlTextWriter(memoryStream, Encoding.ASCII);
+        XmlTextWriter textWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
 
         textWriter.Formatting = Formatting.Indented;
         textWriter.WriteStartDocument();

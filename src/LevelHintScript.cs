@@ -124,8 +124,8 @@ public class LevelHintScript : MonoBehaviour {
             changed = true;
         }
 
-        // Width is scaled by the y of lossyScale, same as the height.
-        float w = Panel.rectTransform.rect.width * transform.localToWorldMatrix.lossyScale.y;
+        // Width is scaled by the x of lossyScale, as the height by its y.
+        float w = Panel.rectTransform.rect.width * transform.localToWorldMatrix.lossyScale.x;
         if (new_pos.x + w/2 > Screen.width)
         {
             new_pos.x = Screen.width - w/2;

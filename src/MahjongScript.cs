@@ -181,7 +181,7 @@ public class MahjongScript : MonoBehaviour
                 {
                     if (StickMap.SelectedNode.Name != (tileA.GameObject as GameObject).name && StickMap.SelectedNode.Name != (tileB.GameObject as GameObject).name)
                     {
-                        StickMap.Node nodeHint = (StickMap.SelectedNode.Position - tileA.Position).magnitude < (StickMap.SelectedNode.Position - tileB.Position).magnitude ? StickMap.getNode((tileA.GameObject as GameObject).name) : StickMap.getNode((tileB.GameObject as GameObject).name);
+                        StickMap.Node nodeHint = (StickMap.SelectedNode.Position - (Vector2)(tileA.GameObject as GameObject).transform.position).magnitude < (StickMap.SelectedNode.Position - (Vector2)(tileB.GameObject as GameObject).transform.position).magnitude ? StickMap.getNode((tileA.GameObject as GameObject).name) : StickMap.getNode((tileB.GameObject as GameObject).name);
 
                         stickSelect(nodeHint);
                     }

@@ -344,7 +344,7 @@ public class MainMenuUI : MonoBehaviour
 
       buttonsShow(false);
 
-      State = WindowState.MoreGames;
+      State = WindowState.AlertQuit;
   }
 
   public void showDifficulty()
@@ -398,7 +398,7 @@ public class MainMenuUI : MonoBehaviour
 
       buttonsShow(false);
 
-      State = WindowState.AlertQuit;
+      State = WindowState.MoreGames;
   }
 
   public void showOptions()

@@ -191,8 +191,8 @@ public class MapUI : MonoBehaviour {
 		PlayButton.setVisible(false);
 
 		InstructionsButton = GameObject.Find("instructions_button").GetComponent<SimpleButtonScript>();
-		// With a gamepad the button gets no text or listener; it is still hidden below and later
-		// buttonsShow(true) makes it visible again.
+		// With a gamepad the button gets no text or listener; it is hidden below and buttonsShow(true)
+		// keeps it hidden.
 		if (Joystick.Impl.Enabled) {
 			InstructionsButton.setVisible(false);
 		} else {
@@ -720,8 +720,9 @@ public class MapUI : MonoBehaviour {
 		if (show) {
 			MenuButton.setVisible(true);
 			PlayButton.setVisible(true);
-			InstructionsButton.setVisible(true);
-			DifficultyButton.setVisible(true);
+			// Hidden for a joystick, as at start.
+			InstructionsButton.setVisible(!Joystick.Impl.Enabled);
+			DifficultyButton.setVisible(!Joystick.Impl.Enabled);
 
 			MenuButton.Animator.SetTrigger("show");
 			PlayButton.Animator.SetTrigger("show");

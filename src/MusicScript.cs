@@ -174,6 +174,8 @@ public class MusicScript : MonoBehaviour
 		AudioSource.clip = Tracks[CurrentGroup][CurrentTrack];
 		AudioSource.Play();
 
+		// A fade-out left by the previous track is undone, also for a single looped track.
+		LoopedFade = 1.0f;
 		updateVolume(1);
 
 		bool loopedTrack = AudioSource.clip.name.ToLower().IndexOf("loop") != -1;
@@ -209,8 +211,9 @@ public class MusicScript : MonoBehaviour
 
 		float muffle = 0.0f;
 
+		// A muffleDown started meanwhile ends the fade-in.
 		bool finished = false;
-		while (!finished)
+		while (!finished && !Muffling)
 		{
 			muffle += Time.deltaTime*1.0f; 
 			if (muffle >= 1.0f)

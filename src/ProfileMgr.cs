@@ -282,8 +282,7 @@ public class ProfileMgr
     public void save()
     {
         MemoryStream stream = new MemoryStream();
-        // ASCII output turns non-ASCII characters in names into '?' on save.
-        XmlTextWriter textWriter = new XmlTextWriter(stream, System.Text.Encoding.ASCII);
+        XmlTextWriter textWriter = new XmlTextWriter(stream, System.Text.Encoding.UTF8);
         textWriter.Formatting = Formatting.Indented;
         textWriter.WriteStartDocument();
 

@@ -315,6 +315,7 @@ public class ProgressButtonScript: MonoBehaviour {
 	{
 		set 
 		{ 
+			checkInitialized();
 			mProgressState = value;
 			// Every state sets Progress to 0; only Disabled also makes the button
 			// non-interactable.

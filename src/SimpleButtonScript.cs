@@ -170,9 +170,10 @@ public class SimpleButtonScript : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Without a prior checkInitialized, Button may be null and the Find call below will throw.
+	/// Sets the button up first, so it also works before Start.
 	/// </summary>
 	public void setVisible(bool visible) {
+		checkInitialized();
 		if (Image != null) {
 			Image.enabled = visible;
 		}

@@ -12,7 +12,7 @@ public class SliderHandleScript : MonoBehaviour {
 	void Start () {
 		EventTrigger trigger = GetComponent<EventTrigger>();
 		if (trigger != null) {
-			Animator = GetComponent<Animator>();
+			Animator = Animator != null ? Animator : GetComponent<Animator>();
 			if (Animator == null) {
 				Animator = GetComponent<Animator>();
 			}

@@ -133,7 +133,7 @@ public class SplashScript : MonoBehaviour {
 				yield return null;
 			}
 
-			Destroy(CurrentSplash);
+			Destroy(CurrentSplash.gameObject);
 			CurrentSplash = null;
 		}
 

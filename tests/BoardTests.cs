@@ -262,6 +262,18 @@ public class BoardTests
 		}
 	}
 
+	[Fact]
+	public void AProgressButtonLockedBeforeItsFirstFrameStaysLocked()
+	{
+		Play.start();
+		Play.frames();
+		GameObject obj = Object.Instantiate(Resources.Load("prefabs/ui/hint_button_pref", typeof(GameObject)) as GameObject);
+		obj.GetComponent<ProgressButtonScript>().State = ProgressButtonScript.ProgressState.Disabled;
+		Play.frames(2);
+		Assert.False(obj.transform.Find("button").GetComponent<Button>().interactable);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
 	// Removes a free pair by clicking both tiles; returns the first.
 	private static Tile removePair()
 	{

@@ -32,6 +32,8 @@ public class MenuTests
 	{
 		Play.start();
 		MainMenuUI menu = Play.nameFirstProfile("Anna");
+		// The player lingers until the menu's track begins to fade out.
+		Play.until(() => GameObject.Find("music").GetComponent<AudioSource>().volume < 0.7f, 20);
 		Assert.Equal("New game", Play.find("Canvas/buttons/newgame_button/button/text").GetComponent<Text>().text);
 		Play.press("Canvas/buttons/newgame_button");
 		Assert.IsType<RichDifficultyWindow>(window(menu));
@@ -44,6 +46,9 @@ public class MenuTests
 		IntroScript intro = GameObject.Find("camera").GetComponent<IntroScript>();
 		Play.until(() => Play.field<CharacterScript>(intro, "CharacterScript") != null, 10);
 		Assert.Equal("00_character_dialog_01", Play.field<CharacterScript>(intro, "CharacterScript").Dialog.Character);
+		// The intro's single looped track plays at the profile's music volume, not at the menu
+		// track's fade.
+		Assert.Equal(0.75f, GameObject.Find("music").GetComponent<AudioSource>().volume, 3);
 		clickUntil(() => GameHost.CurrentScene == "mahjong", 20);
 		clickUntil(() => Play.Game.State == GameScript.GameState.Mahjong, 20);
 		MahjongUI ui = GameObject.Find("camera").GetComponent<MahjongUI>();
@@ -60,6 +65,43 @@ public class MenuTests
 		Assert.All(level.CurrentLayout.Tiles.GroupBy(t => t.FaceId), g => Assert.Equal(0, g.Count() % 2));
 		Assert.False(Play.Game.HardMode);
 		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void AWindowFadedOutAtOnceIsDestroyed()
+	{
+		Play.start();
+		GameObject panel = new GameObject("panel");
+		proc.Processor processor = new proc.Processor();
+		proc.AppearLerp fade = new proc.AppearLerp(panel, false, true);
+		processor.add(fade);
+		processor.instant(fade);
+		Play.frames();
+		Assert.True(panel == null && !processor.Busy);
+	}
+
+	[Fact]
+	public void WithAGamepadTheMapShowsNoInstructionsOrDifficultyButton()
+	{
+		Play.start();
+		Play.nameFirstProfile("Anna");
+		Play.Game.State = GameScript.GameState.Mahjong;
+		Play.Game.ProfileMgr.set("mapshown", true);
+		Joystick.Impl = new KeyboardJoystick();
+		try
+		{
+			Play.press("Canvas/buttons/newgame_button");
+			Play.toScene("map");
+			Play.frames(30);
+			Assert.True(Play.find("play_button/button").GetComponent<Button>().interactable);
+			Assert.False(Play.find("instructions_button/button").GetComponent<Button>().interactable);
+			Assert.False(Play.find("difficulty_button/button").GetComponent<Button>().interactable);
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+		finally
+		{
+			Joystick.Impl = new NoneJoystick();
+		}
 	}
 
 	[Fact]

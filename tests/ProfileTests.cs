@@ -43,7 +43,7 @@ public class ProfileTests
 		GameScript game = Play.Game;
 		Assert.Empty(Directory.GetFiles(dir));
 		Assert.Equal(("01", 0, GameScript.GameState.DialogBefore), (game.Level.LevelName, game.Level.CurrentLayoutIndex, game.State));
-		enterName(window(menu), "Anna");
+		enterName(window(menu), "Jürgen");
 		// Play on: level 03 (as the map picks it, with the aids of the last board cleared), its second
 		// board with one tile gone, an achievement reached.
 		game.ProfileMgr.set("hintused", true);
@@ -53,6 +53,8 @@ public class ProfileTests
 		game.nextStep();
 		game.Level.CurrentLayout.removeTile(game.Level.CurrentLayout.Tiles[0]);
 		game.AchievementMgr.reach("diver");
+		// Text beyond ASCII in the name and the game file is kept as written.
+		game.Level.CurrentLayout.DialogAfter = "grüße";
 		game.saveGame();
 		var tiles = game.Level.CurrentLayout.Tiles.Select(t => (t.Layer, t.Position)).ToList();
 
@@ -60,7 +62,7 @@ public class ProfileTests
 		menu = toMenu();
 		game = Play.Game;
 		Assert.Equal(MainMenuUI.WindowState.None, menu.State);
-		Assert.Equal("Anna", title());
+		Assert.Equal(("Jürgen", "grüße"), (title(), game.Level.CurrentLayout.DialogAfter));
 		Assert.Equal("Continue", Play.find("Canvas/buttons/newgame_button/button/text").GetComponent<Text>().text);
 		Assert.Equal(("03", 1, GameScript.GameState.Mahjong), (game.Level.LevelName, game.Level.CurrentLayoutIndex, game.State));
 		Assert.Equal(tiles, game.Level.CurrentLayout.Tiles.Select(t => (t.Layer, t.Position)));

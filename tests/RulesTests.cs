@@ -58,6 +58,11 @@ public class RulesTests
 					Assert.True(solvable(layout.Tiles), info.Name);
 				}
 		}
+		// A lone tile beside a stack of three: once it and the top are paired, only one of the two
+		// left is free, so the deal fails even though the board's free tiles now match.
+		Layout stuck = board((0, 0, 0), (1, 0, 0), (2, 0, 0), (0, 6, 0));
+		stuck.updateTouchableTiles();
+		Assert.False(stuck.calcFaceIds());
 	}
 
 	[Fact]
@@ -75,6 +80,11 @@ public class RulesTests
 			layout.removeTile(tile);
 		Assert.Single(layout.Layers);
 		Assert.Equal(-1, layout.castLayerByRect(new RectInt(0, 0, 6, 2)));
+		// A whole top layer that still holds tiles goes at once, and only that layer.
+		layout = board((0, 0, 0), (1, 0, 0), (1, 4, 0));
+		layout.removeLayer(1);
+		Assert.Equal((1, 1), (layout.Layers.Count, layout.Tiles.Count));
+		Assert.Equal(layout.Tiles[0].TileId, layout.Layers[0].getCell(0, 0));
 	}
 
 	const string Xml = @"<level background='bk' cutscene='cut' currentlayout='1'>
@@ -108,6 +118,14 @@ public class RulesTests
 		Assert.Equal(level.Layouts.Select(l => (l.DialogBefore, l.DialogAfter, l.Ispy, l.IspyGameMode, l.TransparentIspy, l.Color, l.Tiles.Count)),
 			again.Layouts.Select(l => (l.DialogBefore, l.DialogAfter, l.Ispy, l.IspyGameMode, l.TransparentIspy, l.Color, l.Tiles.Count)));
 		Assert.Equal(level.Layouts.SelectMany(l => l.Tiles.Select(t => (t.Layer, t.Position))), again.Layouts.SelectMany(l => l.Tiles.Select(t => (t.Layer, t.Position))));
+
+		// Saved to a file, text beyond ASCII comes back as written.
+		Application.persistentDataPath = Directory.CreateTempSubdirectory("mahjong").FullName;
+		FileSystem.Impl = new GenericFileSystem();
+		level.Layouts[0].DialogBefore = "grüße";
+		level.saveToFile("level");
+		Assert.True(again.loadFromXmlData(FileSystem.Impl.load(false, "level")));
+		Assert.Equal("grüße", again.Layouts[0].DialogBefore);
 
 		Assert.False(again.loadFromXmlData("<game/>"));
 		again.loadFromFile("03");

@@ -56,6 +56,46 @@ public class SettingsTests
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
+	// Holds a key of the keyboard gamepad for a few frames.
+	static void hold(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Play.frames(2);
+		Input.SetKey(key, false);
+		Play.frames(20);
+	}
+
+	[Fact]
+	public void WithAGamepadTheLanguageWindowPassesOverALanguageThatHasNoFlag()
+	{
+		MainMenuUI main = menu();
+		Joystick.Impl = new KeyboardJoystick();
+		System.Reflection.FieldInfo languages = typeof(BuildSettings).GetField("mLanguages", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		try
+		{
+			// "xx" has no flag: the selection starts on the first flag, German, and A picks it.
+			languages.SetValue(Play.Game.BuildSettings, new[] { "xx", "de" });
+			Play.field<Button>(main, "LanguageButton").Press();
+			Play.frames(20);
+			hold(KeyCode.A);
+			Play.toScene("mainmenu", 2);
+			Assert.Equal("Neues Spiel", newGameText());
+			// From German the stick moves right past "xx" to English.
+			languages.SetValue(Play.Game.BuildSettings, new[] { "de", "xx", "en" });
+			Play.field<Button>(GameObject.Find("camera").GetComponent<MainMenuUI>(), "LanguageButton").Press();
+			Play.frames(20);
+			hold(KeyCode.Keypad6);
+			hold(KeyCode.A);
+			Play.toScene("mainmenu", 2);
+			Assert.Equal("New game", newGameText());
+			Assert.Empty(EngineLoop.Exceptions);
+		}
+		finally
+		{
+			Joystick.Impl = new NoneJoystick();
+		}
+	}
+
 	[Fact]
 	public void OptionsSlidersAndTogglesSaveTheProfileSettings()
 	{

@@ -77,7 +77,10 @@ namespace proc
             mProgress = 1;
             mFinished = true; 
             onFinish();
-            updateObject();
+            if (mObject != null)
+            {
+                updateObject();
+            }
         }
 
         private void onFinish()

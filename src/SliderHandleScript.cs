@@ -12,7 +12,6 @@ public class SliderHandleScript : MonoBehaviour {
 	void Start () {
 		EventTrigger trigger = GetComponent<EventTrigger>();
 		if (trigger != null) {
-			Animator = Animator != null ? Animator : GetComponent<Animator>();
 			if (Animator == null) {
 				Animator = GetComponent<Animator>();
 			}

@@ -386,7 +386,7 @@ public class MahjongScript : MonoBehaviour
     {
         // Input is processed in LateUpdate, after the camera has moved in Update, so the
         // screen-to-world hits use this frame's camera.
-        InputHandler.update(new InputHandler.ProcessState(processInputState));
+        InputHandler.update(processInputState);
 
         processJoystick(Time.deltaTime);
     }
@@ -595,7 +595,7 @@ public class MahjongScript : MonoBehaviour
 
                 if (toState != InputHandler.InputState.None)
                 {
-                    InputHandler.switchToState(toState, new InputHandler.ProcessState(processInputState));
+                    InputHandler.switchToState(toState, processInputState);
                 }
             }
         }
@@ -633,7 +633,7 @@ public class MahjongScript : MonoBehaviour
 
             if (tile.GameObject == null)
             {
-                gameObject = (GameObject)Instantiate(TilePref);
+                gameObject = Instantiate(TilePref);
 
                 // The object name encodes the tile id, and getTouched and the stick map use
                 // name2uid to map colliders back to tiles.

@@ -65,7 +65,7 @@ public class MainMenuUI : MonoBehaviour
     var canvas = GameObject.Find("Canvas");
     mCanvas = canvas.GetComponent<Canvas>();
     GameObject faderPrefab = (GameObject)Resources.Load("prefabs/ui/ui_fader_pref", typeof(GameObject));
-    mFader = (GameObject)Instantiate(faderPrefab);
+    mFader = Instantiate(faderPrefab);
     mFader.transform.SetParent(mCanvas.transform, false);
     mFader.name = "ui_fader";
     mFaderScript = mFader.GetComponent<UIFaderScript>();
@@ -320,7 +320,7 @@ public class MainMenuUI : MonoBehaviour
 
     LanguageWindow window = new LanguageWindow();
     window.show();
-    window.OnHide += new UIWindow.FuncOnHide(onHide);
+    window.OnHide += onHide;
 
     mCurrentWindow = window;
 
@@ -338,7 +338,7 @@ public class MainMenuUI : MonoBehaviour
 
       AlertQuitWindow window = new AlertQuitWindow();
       window.show();
-      window.OnHide += new UIWindow.FuncOnHide(onHide);
+      window.OnHide += onHide;
 
       mCurrentWindow = window;
 
@@ -356,7 +356,7 @@ public class MainMenuUI : MonoBehaviour
 
       DifficultyWindow window = new DifficultyWindow();
       window.show();
-      window.OnHide += new UIWindow.FuncOnHide(onHide);
+      window.OnHide += onHide;
 
       mCurrentWindow = window;
 
@@ -374,7 +374,7 @@ public class MainMenuUI : MonoBehaviour
 
       RichDifficultyWindow window = new RichDifficultyWindow();
       window.show();
-      window.OnHide += new UIWindow.FuncOnHide(onHide);
+      window.OnHide += onHide;
 
       mCurrentWindow = window;
 
@@ -392,7 +392,7 @@ public class MainMenuUI : MonoBehaviour
 
       MoreGamesWindow window = new MoreGamesWindow();
       window.show();
-      window.OnHide += new UIWindow.FuncOnHide(onHide);
+      window.OnHide += onHide;
 
       mCurrentWindow = window;
 
@@ -412,7 +412,7 @@ public class MainMenuUI : MonoBehaviour
               OptionsWindow.DialogMode.CommonOptions : OptionsWindow.DialogMode.SoundOptions);
       OptionsWindow window = new OptionsWindow(false, false, mode);
       window.show();
-      window.OnHide += new UIWindow.FuncOnHide(onHide);
+      window.OnHide += onHide;
 
       mCurrentWindow = window;
 
@@ -430,7 +430,7 @@ public class MainMenuUI : MonoBehaviour
 
         ProfileSelectWindow window = new ProfileSelectWindow();
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
 
         mCurrentWindow = window;
 
@@ -455,7 +455,7 @@ public class MainMenuUI : MonoBehaviour
 
         NameRequestWindow window = new NameRequestWindow(currentName, Joystick.Impl.Enabled);
         window.show();
-        window.OnHide += new UIWindow.FuncOnHide(onHide);
+        window.OnHide += onHide;
 
         mCurrentWindow = window;
 
@@ -521,8 +521,8 @@ public class MainMenuUI : MonoBehaviour
   void showFader(bool doHandleClick)
   {
     UIFaderScript.FuncFaderClicked faderFunc = null;
-    if(doHandleClick == true)
-      faderFunc = new UIFaderScript.FuncFaderClicked(handleFaderClicked);
+    if(doHandleClick)
+      faderFunc = handleFaderClicked;
     // The fader fades from alpha 0 to 0.5 at speed 4.
     mFaderScript.startShowing(faderFunc, 0f, 0.5f, 4.0f);
   }

@@ -172,7 +172,7 @@ public class MapUI : MonoBehaviour {
 		mCanvas = GameObject.Find("Canvas").GetComponent<Canvas>();
 
 		var faderPrefab = Resources.Load("prefabs/ui/ui_fader_pref", typeof(GameObject)) as GameObject;
-		mFader = Instantiate(faderPrefab) as GameObject;
+		mFader = Instantiate(faderPrefab);
 		mFader.transform.SetParent(mCanvas.transform, false);
 		mFader.name = "ui_fader";
 		mFaderScript = mFader.GetComponent<UIFaderScript>();

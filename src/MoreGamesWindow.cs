@@ -26,7 +26,7 @@ public class MoreGamesWindow : UIWindow
 		GameScript gameScript = GameObject.Find("game").GetComponent<GameScript>();
 		
 		GameObject prefab = (GameObject)Resources.Load("prefabs/ui/dialog_moregames_pref", typeof(GameObject));
-		CurrentPanel = (GameObject)GameObject.Instantiate(prefab);
+		CurrentPanel = GameObject.Instantiate(prefab);
 		CurrentPanel.transform.SetParent(canvas.transform, false);
 
 		CurrentPanel.transform.Find("text").GetComponent<Text>().text = gameScript.Localization.getString("moregames");

@@ -27,7 +27,7 @@ public class NameRequestWindow : UIWindow
 	{
 		GameObject canvas = GameObject.Find("Canvas");
 		GameObject prefab = (GameObject)Resources.Load("prefabs/ui/dialog_namerequest_pref", typeof(GameObject));
-		CurrentPanel = (GameObject)GameObject.Instantiate(prefab);
+		CurrentPanel = GameObject.Instantiate(prefab);
 		CurrentPanel.transform.SetParent(canvas.transform, false);
 
 		GameScript = GameObject.Find("game").GetComponent<GameScript>();

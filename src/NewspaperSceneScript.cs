@@ -30,7 +30,7 @@ public class NewspaperSceneScript : MonoBehaviour
 			int orderBase = 6020 + index*2;
 			
 			GameObject prefab = Resources.Load("prefabs/scene/newspaper" + prefIndex.ToString() + "_pref", typeof(GameObject)) as GameObject;
-			NewspaperObject = (GameObject)GameObject.Instantiate(prefab);
+			NewspaperObject = GameObject.Instantiate(prefab);
 
 			Transform newspaperRoot = NewspaperObject.transform.Find("newspaper");
 			

@@ -126,7 +126,7 @@ public class SplashScript : MonoBehaviour {
 		foreach (Sprite sprite in Sprites) {
 			// Splashes play one at a time; the next is created only after the current one is
 			// Disappeared.
-			CurrentSplash = (SplashPlaneScript)Object.Instantiate(SplashPref);
+			CurrentSplash = Object.Instantiate(SplashPref);
 			CurrentSplash.Sprite = sprite;
 			
 			while (CurrentSplash.State != SplashPlaneScript.SplashPlaneState.Disappeared) {

@@ -98,9 +98,7 @@ public class GameScript : MonoBehaviour
 			GamePlay.load();
 			BuildSettings.load();
             Localization.load(BuildSettings);
-			if (!ProfileMgr.load())
-			{
-			}
+			ProfileMgr.load();
 			// A stored profile language overrides the default picked by Localization.load only
 			// when it differs.
 			if (ProfileMgr.LocLanguage != string.Empty && ProfileMgr.LocLanguage != Localization.CurrentLanguage)

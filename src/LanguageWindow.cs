@@ -41,8 +41,7 @@ public class LanguageWindow:UIWindow
         CurrentPanel = GameObject.Instantiate(dialog_res);
         CurrentPanel.transform.SetParent(canvas.transform, false);
 
-        GameScript game = GameObject.Find("game").GetComponent<GameScript>();        
-        CurrentPanel.transform.Find("text").GetComponent<Text>().text = game.Localization.getString("select_language");
+        CurrentPanel.transform.Find("text").GetComponent<Text>().text = GameScript.Localization.getString("select_language");
         initButtons();
         CurrentPanel.transform.Find("close_button").GetComponent<SimpleButtonScript>().addListener(handleCloseClick);
         

@@ -265,8 +265,7 @@ public class Layout
                         item.Value.FaceId = faceId;
                     }
                 }
-                bool res = tmplayout.getRandomPair(out var _, out var _);
-                return res;
+                return tmplayout.getRandomPair(out var _, out var _);
             }
         }
 

@@ -117,7 +117,7 @@ public class MahjongCompleteWindow : UIWindow {
 
         for (int i = 1; i <= 3; i++ )
         {
-            GameObject.Destroy(Stars.transform.Find("stars").transform.Find("star" + i).gameObject);
+            GameObject.Destroy(Stars.transform.Find("stars").Find("star" + i).gameObject);
         }
         
         proc.AppearLerp lerp_local = applyAppear(false, true);

@@ -1305,8 +1305,6 @@ public class MahjongScript : MonoBehaviour
             // Two stars if no hint was used, otherwise one.
             result = hintused ? 1 : 2;
 
-            int bestResult = GameScript.ProfileMgr.getBestResult(levelIndex, GameScript.Level.CurrentLayoutIndex);
-
             bool saveProfile = GameScript.ProfileMgr.addBestResult(levelIndex, GameScript.Level.CurrentLayoutIndex, result);
 
             if (saveProfile)
@@ -1509,8 +1507,6 @@ public class MahjongScript : MonoBehaviour
 
         TileSelect.enabled = false;
 
-
-        Vector2 centerWorldPosition = new Vector2(0f, 0f);
 
         Dictionary<int, Vector2> positionsFrom = new Dictionary<int, Vector2>();
 
@@ -1887,7 +1883,7 @@ public class MahjongScript : MonoBehaviour
         }
 
         // A single object picks a direction at random.
-        bool invertDirections = go2 == null ? UnityEngine.Random.Range(0, 100) < 50 : false;
+        bool invertDirections = go2 == null && UnityEngine.Random.Range(0, 100) < 50;
 
         SpriteRenderer spriteRenderer1 = go1.GetComponent<SpriteRenderer>();
 

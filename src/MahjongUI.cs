@@ -813,7 +813,7 @@ public class MahjongUI : MonoBehaviour
             // The stars appear one by one, half a second apart, each with its own sound.
             for (int i = 1; i <= window.Result; i++)
             {
-                window.Stars.transform.Find("stars").transform.Find("star" + i).gameObject.SetActive(true);
+                window.Stars.transform.Find("stars").Find("star" + i).gameObject.SetActive(true);
                 SoundManager.playSound("star");
                 yield return new WaitForSeconds(0.5f);
             }

@@ -73,7 +73,6 @@ public class MapUI : MonoBehaviour {
 	}
 
 	private void updateLevels() {
-		Transform levelsRoot = GameObject.Find("levels").transform;
 		for (int i = 0; i < GameScript.GamePlay.Levels.Length; ++i) {
 			string levelName = GameScript.GamePlay.Levels[i].Name;
 			SpriteRenderer spriteRenderer = getLevelSprite(levelName).Key;
@@ -145,7 +144,7 @@ public class MapUI : MonoBehaviour {
 					GameScript.AchievementMgr.reach(name, false);
 				}
 			} else {
-				stella.transform.Find("sparkle").gameObject.SetActive(false);
+				stella.Find("sparkle").gameObject.SetActive(false);
 			}
 		}
 	}
@@ -202,8 +201,7 @@ public class MapUI : MonoBehaviour {
 		InstructionsButtonInitPosition = InstructionsButton.transform.position;
 		InstructionsButton.setVisible(false);
 
-		GameObject localDifficultyButton = GameObject.Find("difficulty_button");
-		DifficultyButton = localDifficultyButton.GetComponent<SimpleButtonScript>();
+		DifficultyButton = GameObject.Find("difficulty_button").GetComponent<SimpleButtonScript>();
 		if (Joystick.Impl.Enabled) {
 			DifficultyButton.setVisible(false);
 		} else {
@@ -254,8 +252,6 @@ public class MapUI : MonoBehaviour {
 
 		// region animation
 		bool gameCompleted = GameScript.ProfileMgr.getBool("completed");
-
-		float timeCoeff = MaxLevel + 2;
 
 		GameObject map = GameObject.Find("map");
 		// Two levels per map region.
@@ -318,8 +314,7 @@ public class MapUI : MonoBehaviour {
 	static public bool ScrollEnabled {
 		get {
 			return PlatformHelper.DeviceType == DeviceType.Handheld ||
-				PlatformHelper.DeviceType == DeviceType.Console ||
-				false;
+				PlatformHelper.DeviceType == DeviceType.Console;
 		}
 	}
 
@@ -329,7 +324,6 @@ public class MapUI : MonoBehaviour {
 	/// </summary>
 	private bool regionAppear(int selectedIndex, bool waitForInstructions) {
 		bool muffleDown = false;
-		GameObject map = GameObject.Find("map");
 		// The loop is fixed at seven regions, while Regions is sized Levels.Length / 2; fewer than
 		// fourteen levels would index past the array.
 		for (int i = 1; i <= 7; ++i) {
@@ -476,7 +470,6 @@ public class MapUI : MonoBehaviour {
 				InputHandler.switchToState(newState, processInputState);
 			}
 		}
-		return;
 	}
 
 	private void onSingleTouchDown() {
@@ -503,7 +496,6 @@ public class MapUI : MonoBehaviour {
 				showLevelHint(focusLevelGO());
 			}
 		}
-		return;
 	}
 
 	private Collider2D focusStella() {
@@ -875,9 +867,6 @@ public class MapUI : MonoBehaviour {
 			}
 			StickMap.Node sn = StickMapStella.stickNoNeighbor(analogStickR);
 			if (sn != null) {
-				// The achievement index is taken from the last character of the node name, so it
-				// only works for single-digit stella indices.
-				int achievementIndex = sn.Name[sn.Name.Length - 1] - '0';
 				StellaSelection.enabled = true;
 				GameObject stella = GameObject.Find("stellas")
 						.transform.Find(sn.Name).gameObject;

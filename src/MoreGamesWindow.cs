@@ -34,7 +34,7 @@ public class MoreGamesWindow : UIWindow
 
 		PromoServiceScript.GameDefinition[] defs = PromoServiceScript.Instance.GameDefinitions;
 		
-		Transform gridTransform = CurrentPanel.transform.Find("grid").transform;
+		Transform gridTransform = CurrentPanel.transform.Find("grid");
 		
 		Links.Clear();
 		

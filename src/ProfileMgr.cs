@@ -372,8 +372,7 @@ public class ProfileMgr
         ProfileData profile = CurrentProfileData;
         if (profile == null) { return 0; }
         int records = profile.BestResults.ContainsKey(level) ? profile.BestResults[level] : 0;
-        int result = (records >> layout*2) & 0x03;
-        return result;
+        return (records >> layout*2) & 0x03;
     }
     
     public bool addBestResult(int level, int layout, int result)

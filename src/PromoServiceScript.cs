@@ -221,8 +221,7 @@ public class PromoServiceScript : MonoBehaviour {
                     }
 
                     // Games with no banner from any source are dropped.
-                    List<GameDefinition> finalDefinitions = definitions.Where (x => x.LoadedTexture != null).ToList ();
-                    GameDefinitions = finalDefinitions.ToArray ();
+                    GameDefinitions = definitions.Where (x => x.LoadedTexture != null).ToArray ();
 
                     // OnLoadFunc fires only when at least one banner is ready.
                     if (GameDefinitions.Length > 0) {

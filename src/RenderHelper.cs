@@ -29,8 +29,7 @@ public class RenderHelper
 
     private static Resolution getFullScreenResolution()
     {
-        Resolution result;
-        result = new Resolution();
+        Resolution result = new Resolution();
         // Starts from the monitor's native size, returned when fewer than two listed modes
         // qualify.
         result.width = Display.main.systemWidth;

@@ -51,9 +51,7 @@ namespace proc
 
         public void update(float dt)
         {
-            AnimState animState = mAnimState;
-
-            switch(animState)
+            switch(mAnimState)
             {
             case AnimState.Process:
                 {

@@ -17,7 +17,7 @@ public class ProfileSelectWindow : UIWindow
 	private SimpleButtonScript CreateButton = null;
 	private SimpleButtonScript RemoveButton = null;
 	private SimpleButtonScript OkButton = null;
-	private SimpleButtonScript[] ProfileButtons = new SimpleButtonScript[4];
+	private SimpleButtonScript[] ProfileButtons = new SimpleButtonScript[ProfileMgr.MAXPROFILES];
 	
 	public ProfileSelectWindow()
 	{
@@ -26,7 +26,7 @@ public class ProfileSelectWindow : UIWindow
 	public void updateButtons()
 	{
 		int profileCount = GameScript.ProfileMgr.getProfileCount();
-		for (int i = 0; i < 4; i++) {
+		for (int i = 0; i < ProfileMgr.MAXPROFILES; i++) {
 			SimpleButtonScript button = ProfileButtons[i];
 			// Buttons beyond the profile count are hidden, so only existing profiles can be
 			// picked.
@@ -44,7 +44,7 @@ public class ProfileSelectWindow : UIWindow
 				button.GetComponent<Image>().color = new Color(0.4f, 0.4f, 0.4f);
 			}
 		}
-		CreateButton.setEnabled(profileCount < 4);
+		CreateButton.setEnabled(profileCount < ProfileMgr.MAXPROFILES);
 		// An empty current profile name means no profile is selected, so there is nothing to
 		// remove.
 		RemoveButton.setEnabled(GameScript.ProfileMgr.CurrentProfileName != String.Empty);
@@ -71,7 +71,7 @@ public class ProfileSelectWindow : UIWindow
 		OkButton.setText(GameScript.Localization.getString("ok"));
 		OkButton.addListener(handleOkClick);
 		
-		for (int i = 0; i < 4; ++i) {
+		for (int i = 0; i < ProfileMgr.MAXPROFILES; ++i) {
 			ProfileButtons[i] = CurrentPanel.transform.Find("profile_button_" + (i + 1).ToString()).GetComponent<SimpleButtonScript>();
 			ProfileButtons[i].addListener(handleProfileClick);
 		}

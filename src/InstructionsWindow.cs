@@ -17,9 +17,9 @@ public class InstructionsWindow : UIWindow
 	public void show()
 	{
 		GameObject canvas = GameObject.Find("Canvas");
-		GameObject preb = Resources.Load("prefabs/ui/dialog_instructions_pref", typeof(GameObject)) as GameObject;
+		GameObject prefab = Resources.Load("prefabs/ui/dialog_instructions_pref", typeof(GameObject)) as GameObject;
 		// Each call creates a new panel and parents it to the scene's "Canvas" object.
-		CurrentPanel = GameObject.Instantiate(preb);
+		CurrentPanel = GameObject.Instantiate(prefab);
 		CurrentPanel.transform.SetParent(canvas.transform, false);
     	// The close button hides the window through the UIWindow base.
     	CurrentPanel.transform.Find("close_button").GetComponent<SimpleButtonScript>().addListener(handleCloseClick);

@@ -28,11 +28,11 @@ class IntroScript : MonoBehaviour
         InputHandler = new InputHandler();
         mCanvas = GameObject.Find("Canvas").GetComponent<Canvas>();
         
-        GameObject fader = Resources.Load("prefabs/ui/ui_fader_pref", typeof(GameObject)) as GameObject;
-        GameObject tempBlock = GameObject.Instantiate(fader);
-        tempBlock.transform.SetParent(mCanvas.transform, false);
-        tempBlock.name = "ui_fader";
-        mFaderScript = tempBlock.GetComponent<UIFaderScript>();
+        GameObject faderPrefab = Resources.Load("prefabs/ui/ui_fader_pref", typeof(GameObject)) as GameObject;
+        GameObject fader = GameObject.Instantiate(faderPrefab);
+        fader.transform.SetParent(mCanvas.transform, false);
+        fader.name = "ui_fader";
+        mFaderScript = fader.GetComponent<UIFaderScript>();
         mFaderScript.Speed = 0.5f;
         mFaderScript.HideOnStart = false;
         

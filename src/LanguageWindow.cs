@@ -203,12 +203,12 @@ public class LanguageWindow:UIWindow
     {
         // The clicked button is read from the event system, whose name is the language key;
         // nothing happens if no object is selected.
-        GameObject LastToggle = EventSystem.current.currentSelectedGameObject;
-        if (LastToggle == null)
+        GameObject clickedButton = EventSystem.current.currentSelectedGameObject;
+        if (clickedButton == null)
         {
             return;
         }
-        selectLanguage(LastToggle.name);
+        selectLanguage(clickedButton.name);
     }
 
     private void handleCloseClick()
@@ -228,10 +228,10 @@ public class LanguageWindow:UIWindow
                 {
                     stickSelect(StickMap.getNearest(new Vector2(0.0f, 0.0f)));
                 }
-                StickMap.Node stick = StickMap.stickNoNeighbor(analogStickL);                
-                if (stick != null)
+                StickMap.Node node = StickMap.stickNoNeighbor(analogStickL);                
+                if (node != null)
                 {
-                    stickSelect(stick);
+                    stickSelect(node);
                 }
             }
         }

@@ -198,8 +198,8 @@ public class Layout
         {
             // The copy gets new ids, so the map links each copy id back to the real tile whose
             // face is being set.
-            Tile tacTile = tmplayout.addTile(tile.Layer, tile.Position);
-            faceTileMap.Add(tacTile.TileId, tile);
+            Tile copyTile = tmplayout.addTile(tile.Layer, tile.Position);
+            faceTileMap.Add(copyTile.TileId, tile);
         }
 
         // Bit per face id; ids run to 44, so they fit in a long. Each face is hidden on at most
@@ -223,7 +223,7 @@ public class Layout
                 return y.Layer.CompareTo(x.Layer);
             });
             // Remembers the remaining count to detect a round where no pair could be removed.
-            int layerCount = i;
+            int remainingBefore = i;
             while (tiles.Count >= 2)
             {
                 // With only two free tiles the partner must be the last one; otherwise pick any
@@ -255,7 +255,7 @@ public class Layout
 
             // Stuck: no pair was removed this round, so every unassigned tile gets one face and
             // success depends on whether the scratch layout now has a free matching pair.
-            if (layerCount == i)
+            if (remainingBefore == i)
             {
                 int faceId = randomFaceIds[Random.Range(0, 20)];
                 foreach (var item in faceTileMap)

@@ -87,9 +87,9 @@ public class MahjongCompleteWindow : UIWindow {
 
         for (int i = 1; i <= 3; i++)
         {
-            GameObject s = CurrentPanel.transform.Find("star" + i).gameObject;
+            GameObject star = CurrentPanel.transform.Find("star" + i).gameObject;
             // Panel stars show BestResult: a value of 2 turns on star1 and star2.
-            s.SetActive(i <= BestResult);
+            star.SetActive(i <= BestResult);
         }
 
         proc.AppearLerp lerp = applyAppear(true, false);
@@ -120,9 +120,9 @@ public class MahjongCompleteWindow : UIWindow {
             GameObject.Destroy(Stars.transform.Find("stars").Find("star" + i).gameObject);
         }
         
-        proc.AppearLerp lerp_local = applyAppear(false, true);
+        proc.AppearLerp lerp = applyAppear(false, true);
 
-        MahjongUI.StartCoroutine(MahjongUI.mahjongCompleteWindowHideStarsCoroutine(lerp_local, this));
+        MahjongUI.StartCoroutine(MahjongUI.mahjongCompleteWindowHideStarsCoroutine(lerp, this));
         // Cleared so a later show builds a new panel.
         CurrentPanel = null;
     }
@@ -153,10 +153,10 @@ public class MahjongCompleteWindow : UIWindow {
 
         Shine.color = new Color(ShineInitColor.r, ShineInitColor.g, ShineInitColor.b, ShineInitColor.a * alpha);
 
-        Color DarkColor = new Color(DarkstarInitColor.r, DarkstarInitColor.g, DarkstarInitColor.b, DarkstarInitColor.a * alpha);
+        Color darkColor = new Color(DarkstarInitColor.r, DarkstarInitColor.g, DarkstarInitColor.b, DarkstarInitColor.a * alpha);
         
-        Darkstar1.color = DarkColor;
-        Darkstar2.color = DarkColor;
-        Darkstar3.color = DarkColor;
+        Darkstar1.color = darkColor;
+        Darkstar2.color = darkColor;
+        Darkstar3.color = darkColor;
     }
 }

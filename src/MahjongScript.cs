@@ -207,7 +207,7 @@ public class MahjongScript : MonoBehaviour
         StateTimer += 60;
 
         // A skip counts as using both aids. This removes the no-help achievements and, through
-        // finishMajhongCoroutine's rating, keeps the result at one star.
+        // finishMahjongCoroutine's rating, keeps the result at one star.
         GameScript.ProfileMgr.set("shuffleused", true);
 
         GameScript.ProfileMgr.set("hintused", true);
@@ -693,11 +693,11 @@ public class MahjongScript : MonoBehaviour
 
             // In hard mode, touchable and blocked tiles use the same colour, so blocked tiles are
             // not visually marked.
-            gameObject.GetComponent<SpriteRenderer>().color = tile.Touchable ? (tile == FocusedTile ? ColorSelected : TauchableColor) : UntauchableColor;
+            gameObject.GetComponent<SpriteRenderer>().color = tile.Touchable ? (tile == FocusedTile ? ColorSelected : TouchableColor) : UntouchableColor;
         }
     }
 
-    private Color UntauchableColor
+    private Color UntouchableColor
     {
         get
         {
@@ -705,7 +705,7 @@ public class MahjongScript : MonoBehaviour
         }
     }
 
-    private Color TauchableColor
+    private Color TouchableColor
     {
         get
         {
@@ -1150,7 +1150,7 @@ public class MahjongScript : MonoBehaviour
 
         // This keeps the tile selected before this tap for comparison, while updateFocused picks
         // the tile under the current tap.
-        Tile stickSelectedTile = FocusedTile;
+        Tile previousFocusedTile = FocusedTile;
 
         updateFocused();
 
@@ -1158,11 +1158,11 @@ public class MahjongScript : MonoBehaviour
         // a face-up unknown tile is turned back.
         if (StickMap.SelectedNode == null && TileOnTouchDown != FocusedTile)
         {
-            if (stickSelectedTile != null)
+            if (previousFocusedTile != null)
             {
-                if (stickSelectedTile.Unknown)
+                if (previousFocusedTile.Unknown)
                 {
-                    StartCoroutine(turnCoroutine(stickSelectedTile, false));
+                    StartCoroutine(turnCoroutine(previousFocusedTile, false));
                 }
             }
 
@@ -1180,24 +1180,24 @@ public class MahjongScript : MonoBehaviour
 
         bool turnRequired = false;
 
-        if (stickSelectedTile != null)
+        if (previousFocusedTile != null)
         {
             if (FocusedTile != null)
             {
-                if (stickSelectedTile != FocusedTile)
+                if (previousFocusedTile != FocusedTile)
                 {
                     // Two different tiles with the same face make a match. Both are removed from
                     // the layout before their fly-apart animation, so the touchable state updates
                     // at once.
-                    if (stickSelectedTile.FaceId == FocusedTile.FaceId)
+                    if (previousFocusedTile.FaceId == FocusedTile.FaceId)
                     {
-                        GameScript.Level.CurrentLayout.removeTile(stickSelectedTile);
+                        GameScript.Level.CurrentLayout.removeTile(previousFocusedTile);
 
                         GameScript.Level.CurrentLayout.removeTile(FocusedTile);
 
                         SoundManager.playSound("mahjongdouble");
 
-                        StartCoroutine(flyApartCoroutine(stickSelectedTile.GameObject as GameObject, FocusedTile.GameObject as GameObject, 1000));
+                        StartCoroutine(flyApartCoroutine(previousFocusedTile.GameObject as GameObject, FocusedTile.GameObject as GameObject, 1000));
 
                         updateTouchableTiles();
 
@@ -1220,7 +1220,7 @@ public class MahjongScript : MonoBehaviour
                         {
                             MahjongUI.showButtons(false);
 
-                            StartCoroutine(finishMajhongCoroutine());
+                            StartCoroutine(finishMahjongCoroutine());
                         }
                         else if (GameScript.Level.CurrentLayout.Tiles.Count % SAVESTEPS == SAVESTEPS / 2)
                         {
@@ -1233,7 +1233,7 @@ public class MahjongScript : MonoBehaviour
                         // selected unknown tile is turned back face-down.
                         selectFocusedTile();
 
-                        if (stickSelectedTile.Unknown)
+                        if (previousFocusedTile.Unknown)
                         {
                             turnRequired = true;
                         }
@@ -1246,7 +1246,7 @@ public class MahjongScript : MonoBehaviour
 
                     updateTouchableTiles();
 
-                    if (stickSelectedTile.Unknown)
+                    if (previousFocusedTile.Unknown)
                     {
                         turnRequired = true;
                     }
@@ -1256,9 +1256,9 @@ public class MahjongScript : MonoBehaviour
             {
                 selectFocusedTile();
 
-                if (stickSelectedTile != null)
+                if (previousFocusedTile != null)
                 {
-                    if (stickSelectedTile.Unknown)
+                    if (previousFocusedTile.Unknown)
                     {
                         turnRequired = true;
                     }
@@ -1272,7 +1272,7 @@ public class MahjongScript : MonoBehaviour
 
         if (turnRequired)
         {
-            StartCoroutine(turnCoroutine(stickSelectedTile, false));
+            StartCoroutine(turnCoroutine(previousFocusedTile, false));
         }
     }
 
@@ -1442,7 +1442,7 @@ public class MahjongScript : MonoBehaviour
         doGameStep(true);
     }
 
-    private IEnumerator finishMajhongCoroutine()
+    private IEnumerator finishMahjongCoroutine()
     {
         Coroutine coroutine = StartCoroutine(burstCoroutine(3));
 
@@ -1663,14 +1663,14 @@ public class MahjongScript : MonoBehaviour
 
                     // Each tile starts rotated by twice its angle from straight down, mirrored on
                     // the left side, and the rotation unwinds to zero as it lands.
-                    float rotRandTarget = Vector2.Angle(to - from, Vector2.down) * 2;
+                    float startRotation = Vector2.Angle(to - from, Vector2.down) * 2;
 
                     if (to.x < 0)
                     {
-                        rotRandTarget *= -1;
+                        startRotation *= -1;
                     }
 
-                    gameObject.transform.rotation = Quaternion.Euler(0f, 0f, (1f - rprogress) * rotRandTarget);
+                    gameObject.transform.rotation = Quaternion.Euler(0f, 0f, (1f - rprogress) * startRotation);
                 }
             }
 
@@ -1852,20 +1852,20 @@ public class MahjongScript : MonoBehaviour
     /// </summary>
     public static IEnumerator flyApartCoroutine(GameObject go1, GameObject go2, int sortingOrder)
     {
-        Collider go1Collider = go1.GetComponent<Collider>();
+        Collider objectCollider = go1.GetComponent<Collider>();
 
-        if (go1Collider != null)
+        if (objectCollider != null)
         {
-            go1Collider.enabled = false;
+            objectCollider.enabled = false;
         }
 
         if (go2 != null)
         {
-            go1Collider = go2.GetComponent<Collider>();
+            objectCollider = go2.GetComponent<Collider>();
 
-            if (go1Collider != null)
+            if (objectCollider != null)
             {
-                go1Collider.enabled = false;
+                objectCollider.enabled = false;
             }
         }
 

@@ -743,13 +743,13 @@ public class MainMenuUI : MonoBehaviour
           // The value scales each hide shift, so 0 means fully shown and 1 means fully hidden. At
           // a speed of 3 per second the slide takes about a third of a second. For example, 0.5
           // puts Buttons 125 units below their start position.
-          float alpha = show ? (1f - progress) : progress;
+          float hideAmount = show ? (1f - progress) : progress;
 
-          Buttons.transform.position = ButtonsInitPosition + ButtonsHideShift * alpha;
-          ProfileTitleButton.transform.position = ProfileTitleButtonInitPosition + ProfileTitleButtonHideShift * alpha;
-          QuitBk.transform.position = QuitBkInitPosition + QuitBkHideShift * alpha;
+          Buttons.transform.position = ButtonsInitPosition + ButtonsHideShift * hideAmount;
+          ProfileTitleButton.transform.position = ProfileTitleButtonInitPosition + ProfileTitleButtonHideShift * hideAmount;
+          QuitBk.transform.position = QuitBkInitPosition + QuitBkHideShift * hideAmount;
           if (MoreGamesButton != null)
-              MoreGamesButton.transform.position = MoreGamesButtonInitPosition + MoreGamesButtonHideShift * alpha;
+              MoreGamesButton.transform.position = MoreGamesButtonInitPosition + MoreGamesButtonHideShift * hideAmount;
 
           yield return null;
       }

@@ -82,7 +82,7 @@ public class MapUI : MonoBehaviour {
 
 			float glowPower = 0.0f;
 
-			GameObject gobj = spriteRenderer.transform.Find("stars").gameObject;
+			GameObject stars = spriteRenderer.transform.Find("stars").gameObject;
 			// Levels up to and including MaxLevel are unlocked; the selected one glows at full
 			// power, the other unlocked ones at half, locked ones not at all.
 			if (i <= MaxLevel) {
@@ -97,12 +97,12 @@ public class MapUI : MonoBehaviour {
 				// Only stars above the earned count are switched off; star objects are never
 				// re-enabled, so lowering a result during the scene leaves them hidden.
 				for (int j = starsCount + 1; j <= 3; ++j) {
-					gobj.transform.Find(string.Format("star{0}", j)).gameObject.SetActive(false);
+					stars.transform.Find(string.Format("star{0}", j)).gameObject.SetActive(false);
 				}
 			} else {
 				for (int j = 1; j <= 3; ++j) {
-					gobj.transform.Find(string.Format("starshadow{0}", j)).gameObject.SetActive(false);
-					gobj.transform.Find(string.Format("star{0}", j)).gameObject.SetActive(false);
+					stars.transform.Find(string.Format("starshadow{0}", j)).gameObject.SetActive(false);
+					stars.transform.Find(string.Format("star{0}", j)).gameObject.SetActive(false);
 				}
 			}
 			spriteRenderer.material.SetFloat("_GlowPower", glowPower);
@@ -322,18 +322,18 @@ public class MapUI : MonoBehaviour {
 	/// Returns true when any region will play the unlock effect, which the caller uses to leave the
 	/// music muffled.
 	/// </summary>
-	private bool regionAppear(int selectedIndex, bool waitForInstructions) {
+	private bool regionAppear(int reachedLevel, bool waitForInstructions) {
 		bool muffleDown = false;
 		// The loop is fixed at seven regions, while Regions is sized Levels.Length / 2; fewer than
 		// fourteen levels would index past the array.
 		for (int i = 1; i <= 7; ++i) {
-			// The region whose index equals (selectedIndex - 1) / 2 is the one still being
-			// unlocked; each region covers two levels. With selectedIndex 5, region 3 (i = 3) is
+			// The region whose index equals (reachedLevel - 1) / 2 is the one still being
+			// unlocked; each region covers two levels. With reachedLevel 5, region 3 (i = 3) is
 			// the uncompleted one.
-			bool uncompleted = (i - 1) == ((selectedIndex - 1) / 2);
-			// Alpha ramps over two levels per region; e.g. selectedIndex 5 gives region 3 a value
+			bool uncompleted = (i - 1) == ((reachedLevel - 1) / 2);
+			// Alpha ramps over two levels per region; e.g. reachedLevel 5 gives region 3 a value
 			// of (5 - 4) / 2 = 0.5 and region 1 a clamped 1.0.
-			float alpha = Mathf.Clamp01((selectedIndex - (i - 1) * 2.0f) / 2.0f);
+			float alpha = Mathf.Clamp01((reachedLevel - (i - 1) * 2.0f) / 2.0f);
 			// The uncompleted region starts half a step dimmer so its coroutine can animate it up
 			// to the target alpha.
 			Regions[i - 1].material.SetFloat("_GlowPower", uncompleted ? alpha - 0.5f : alpha);
@@ -570,12 +570,12 @@ public class MapUI : MonoBehaviour {
 					AchievementHintScript.AchievementIndex != achievementIndex) {
 				string achievementName =
 					GameScript.AchievementMgr.Achievements[achievementIndex];
-				string description =
+				string title =
 					GameScript.Localization.getString(string.Format("ach{0}.title", achievementIndex));
-				string reason =
+				string descr =
 					GameScript.Localization.getString(string.Format("ach{0}.descr", achievementIndex));
 				bool reached = GameScript.AchievementMgr.isReached(achievementName);
-				AchievementHintScript.show(description, reason, reached, stella.transform.position);
+				AchievementHintScript.show(title, descr, reached, stella.transform.position);
 				AchievementHintScript.AchievementIndex = achievementIndex;
 			}
 		} else {

@@ -102,26 +102,26 @@ public class OptionsWindow : UIWindow
 		CurrentPanel.transform.Find("caption").GetComponent<Text>().text = localization.getString("options");
 		CurrentPanel.transform.Find("sfx_label").GetComponent<Text>().text = localization.getString("sfx_volume");
 		CurrentPanel.transform.Find("music_label").GetComponent<Text>().text = localization.getString("music_volume");
-		GameObject mainMenuGame = CurrentPanel.transform.Find("mainmenu_button").gameObject;
+		GameObject mainMenuButtonObj = CurrentPanel.transform.Find("mainmenu_button").gameObject;
 		if (EnableMainMenuButton) {
-			MainMenuButton = mainMenuGame.GetComponent<SimpleButtonScript>();
+			MainMenuButton = mainMenuButtonObj.GetComponent<SimpleButtonScript>();
 			MainMenuButton.addListener(handleMainMenuClick);
 			MainMenuButton.setText(localization.getString("main_menu"));
 		} else {
-			GameObject.Destroy(mainMenuGame);
+			GameObject.Destroy(mainMenuButtonObj);
 		}
-		GameObject replayGame = CurrentPanel.transform.Find("replay_button").gameObject;
+		GameObject replayButtonObj = CurrentPanel.transform.Find("replay_button").gameObject;
 		if (EnableReplayButton) {
-			ReplayButton = replayGame.GetComponent<SimpleButtonScript>();
+			ReplayButton = replayButtonObj.GetComponent<SimpleButtonScript>();
 			ReplayButton.addListener(handleReplayClick);
 			ReplayButton.setText(localization.getString("replay"));
 		} else {
 			// With no replay button, the main menu button moves to the midpoint between the two
 			// button spots, so a lone button sits centred.
 			if (MainMenuButton != null) {
-				MainMenuButton.transform.position = new Vector3((MainMenuButton.transform.position.x + replayGame.transform.position.x) / 2, MainMenuButton.transform.position.y, MainMenuButton.transform.position.z);
+				MainMenuButton.transform.position = new Vector3((MainMenuButton.transform.position.x + replayButtonObj.transform.position.x) / 2, MainMenuButton.transform.position.y, MainMenuButton.transform.position.z);
 			}
-			GameObject.Destroy(replayGame);
+			GameObject.Destroy(replayButtonObj);
 		}
 		if (mMode == DialogMode.CommonOptions) {
 			FullscreenToggle = CurrentPanel.transform.Find("fullscreen_toggle").GetComponent<Toggle>();
@@ -264,8 +264,8 @@ public class OptionsWindow : UIWindow
 				// The stick counts as pushed in a direction only when it points within 45 degrees
 				// of it: the dot product with the opposite axis must be at most cos 135°, about
 				// -0.707.
-				const float ninetyInDegree = Mathf.Deg2Rad * 135.0f;
-				float cosa = Mathf.Cos(ninetyInDegree);
+				const float angle135InRadians = Mathf.Deg2Rad * 135.0f;
+				float cosa = Mathf.Cos(angle135InRadians);
 				
 				analogStickL.Normalize();
 				// Dot with +X at or below the threshold means the stick points left, so this

@@ -132,12 +132,12 @@ public class ProfileMgr
         bool customCursor = getBool("customcursor");
 
         string filename = string.Empty;
-        for(bool error = true; error; )
+        for(bool nameTaken = true; nameTaken; )
         {
             // The counter starts at 101, so names look like "0000102"; it only grows and is saved,
             // so removed profiles never reuse a name.
             filename = "0000" + (++ProfileCounter).ToString();
-            error = Profiles.Contains(filename);
+            nameTaken = Profiles.Contains(filename);
         }
 
         ProfileData profile = new ProfileData();
@@ -240,10 +240,10 @@ public class ProfileMgr
 
     public string getFreePlayerName()
     {
-        int num = 1;
+        int playerNumber = 1;
         // Picks the lowest unused "PlayerN", starting at 1.
-        while(getProfileByName("Player"+num) != null) {++num;}
-        return "Player" + num;
+        while(getProfileByName("Player"+playerNumber) != null) {++playerNumber;}
+        return "Player" + playerNumber;
     }
 
     public bool load()

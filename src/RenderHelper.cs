@@ -6,8 +6,8 @@ public class RenderHelper
     /// <summary>
     /// Only resolutions between 4:3 and 16:9, inclusive, are accepted.
     /// </summary>
-    private static readonly Vector2Int MinAspectRation = new Vector2Int(4, 3);
-    private static readonly Vector2Int MaxAspectRation = new Vector2Int(16, 9);
+    private static readonly Vector2Int MinAspectRatio = new Vector2Int(4, 3);
+    private static readonly Vector2Int MaxAspectRatio = new Vector2Int(16, 9);
 
     public static void refreshResolution(bool fullScreen)
     {
@@ -69,10 +69,10 @@ public class RenderHelper
 
     private static bool isGood(Resolution resolution)
     {
-        float minAspectRation = ((float) MinAspectRation.x)/((float) MinAspectRation.y);
-        float maxAspectRation = ((float) MaxAspectRation.x)/((float) MaxAspectRation.y);
+        float minAspectRatio = ((float) MinAspectRatio.x)/((float) MinAspectRatio.y);
+        float maxAspectRatio = ((float) MaxAspectRatio.x)/((float) MaxAspectRatio.y);
         float surfaceAspectRatio = ((float) resolution.width)/((float) resolution.height);
-        return (minAspectRation <= surfaceAspectRatio) && (surfaceAspectRatio <= maxAspectRation);
+        return (minAspectRatio <= surfaceAspectRatio) && (surfaceAspectRatio <= maxAspectRatio);
     }
 
     public static float getScreenDiagonal()

@@ -17,8 +17,8 @@ public class RichDifficultyWindow : UIWindow
 		
 		GameObject canvas = GameObject.Find("Canvas");
 		
-		GameObject panel = (GameObject)Resources.Load("prefabs/ui/dialog_richdifficulty_pref", typeof(GameObject));
-		CurrentPanel = GameObject.Instantiate(panel);
+		GameObject prefab = (GameObject)Resources.Load("prefabs/ui/dialog_richdifficulty_pref", typeof(GameObject));
+		CurrentPanel = GameObject.Instantiate(prefab);
 		CurrentPanel.transform.SetParent(canvas.transform, false);
 		
 		GameScript = GameObject.Find("game").GetComponent<GameScript>();

@@ -23,9 +23,9 @@ public class SimpleHintScript : MonoBehaviour {
 	private GameScript GameScript;
 
 	void Start () {
-		GameObject gameObject = GameObject.Find("game");
-		if (gameObject != null) {
-			GameScript = gameObject.GetComponent<GameScript>();
+		GameObject game = GameObject.Find("game");
+		if (game != null) {
+			GameScript = game.GetComponent<GameScript>();
 		}
 
 		Panel = GetComponent<Image>();

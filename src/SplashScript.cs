@@ -14,9 +14,9 @@ public class SplashScript : MonoBehaviour {
     private InputHandler InputHandler;
 
 	private void initSprites() {
-		string flashAssetPath = Application.streamingAssetsPath + "/";
+		string streamingAssetsPath = Application.streamingAssetsPath + "/";
 
-		string flashSplash = flashAssetPath + "splash/";
+		string splashPath = streamingAssetsPath + "splash/";
 
 		List<Sprite> sprites = new List<Sprite>();
 
@@ -24,11 +24,11 @@ public class SplashScript : MonoBehaviour {
 
 		bool more = true;
 		string[] extentions = new string[] {".png", ".jpg"};
-		if (Directory.Exists(flashSplash)) {
+		if (Directory.Exists(splashPath)) {
 			// Files are read as splash1, splash2 and so on until a number has no loadable png or
 			// jpg, so a gap stops the sequence.
 			while (more) {
-				string file = flashSplash + "splash" + (++counter);
+				string file = splashPath + "splash" + (++counter);
 				more = false;
 				foreach (string extention in extentions) {
 					string splash = file + extention;
@@ -85,7 +85,7 @@ public class SplashScript : MonoBehaviour {
 
 		initSprites();
 
-		StartCoroutine(slpashCoroutine());
+		StartCoroutine(splashCoroutine());
 		// The subscription is made only when the joystick is enabled; OnDestroy checks the same
 		// flag before unsubscribing.
 		if (Joystick.Impl.Enabled) {
@@ -122,7 +122,7 @@ public class SplashScript : MonoBehaviour {
 		}
 	}
 
-	IEnumerator slpashCoroutine() {
+	IEnumerator splashCoroutine() {
 		foreach (Sprite sprite in Sprites) {
 			// Splashes play one at a time; the next is created only after the current one is
 			// Disappeared.

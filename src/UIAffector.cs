@@ -11,10 +11,10 @@ public class UIAffector : MonoBehaviour {
     /// </summary>
     public AppearLerp appearWindow(GameObject currentPanel, bool appear, bool allowDestroy)
     {
-        AppearLerp a1 = new AppearLerp(currentPanel, appear, allowDestroy);
-        mShowHideObjects.add(a1);
+        AppearLerp lerp = new AppearLerp(currentPanel, appear, allowDestroy);
+        mShowHideObjects.add(lerp);
 
-        return a1;
+        return lerp;
     }
 
     void Start () {
@@ -22,10 +22,10 @@ public class UIAffector : MonoBehaviour {
 	}
     void Update()
     {
-        int a = mShowHideObjects.Processables.Count;
+        int countBefore = mShowHideObjects.Processables.Count;
         mShowHideObjects.update(Time.deltaTime);
-        int b = mShowHideObjects.Processables.Count;
-        if (a > 0 && b == 0 && funcOnFinished != null)
+        int countAfter = mShowHideObjects.Processables.Count;
+        if (countBefore > 0 && countAfter == 0 && funcOnFinished != null)
         {
             funcOnFinished();
         }

@@ -1,4 +1,4 @@
-// Issue 4 jobs 3-5: playing a board, the board aids, and the way from board to level to map.
+// Playing a board, the board aids, and the way from board to level to map.
 using System.IO;
 using System.Linq;
 using UnityEngine;

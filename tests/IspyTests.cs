@@ -1,4 +1,4 @@
-// Hidden-object rounds (issue 5): played, left and resumed, hinted and skipped through the host.
+// Hidden-object rounds: played, left and resumed, hinted and skipped through the host.
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;

@@ -1,4 +1,4 @@
-// Issue 4 jobs 2, 6 and 7: a new game from the main menu into the first board, quitting, and the
+// A new game from the main menu into the first board, quitting, and the
 // instructions windows.
 using System.Linq;
 using UnityEngine;

@@ -262,9 +262,6 @@ public class MusicScript : MonoBehaviour
 		if (Muffling)
 			yield break;
 
-		LoopedFade = 1.0f;
-		updateVolume(1);
-
 		// The last 5 seconds fade a looped track out; a duration under 5 s starts already partly
 		// faded.
 		float fadeStart = duration - 5.0f;
